@@ -74,7 +74,7 @@ public class Plugin : BaseUnityPlugin
     {
         LogDebug("Unpatching...");
 
-        Harmony?.UnpatchSelf();
+        Harmony?.UnpatchAll(Harmony.Id);
 
         LogDebug("Finished unpatching!");
     }
