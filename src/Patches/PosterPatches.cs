@@ -17,6 +17,17 @@ internal static class PosterPatches
         InitializePosterUnlockables(__instance);
         TryPatchCustomPosters();
     }
+
+    /// <summary>
+    /// The ship unloads with its round, so the next load registers its posters and builds their
+    /// shells again.
+    /// </summary>
+    [HarmonyPostfix]
+    [HarmonyPatch("OnDestroy")]
+    private static void OnRoundDestroyed()
+    {
+        PosterFeature.ClearPosters();
+    }
     private static void InitializePosterUnlockables(StartOfRound round)
     {
         // This flag is set only after a non-null list is passed on, so a null list is retried next
