@@ -36,8 +36,6 @@ namespace UnityEngine.InputSystem
                 Enabled.Add(this);
         }
 
-        public void Disable() => Enabled.Remove(this);
-
         /// <summary>Presses and releases the control at the path, such as "&lt;Keyboard&gt;/r": each enabled action bound to it is performed.</summary>
         public static void Press(string controlPath)
         {

@@ -165,7 +165,5 @@ namespace UnityEngine
             }
             return low == null ? default : new Bounds((low.Value + high!.Value) / 2f, high.Value - low.Value);
         }
-
-        public override string ToString() => $"Center: {center}, Extents: {extents}";
     }
 }

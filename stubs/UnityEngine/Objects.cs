@@ -169,7 +169,6 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; } = null!;
         public Transform transform => gameObject.transform;
         public override string name { get => gameObject.name; set => gameObject.name = value; }
-        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
 
         public T? GetComponent<T>() => gameObject.GetComponent<T>();
     }
