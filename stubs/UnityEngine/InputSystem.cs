@@ -17,15 +17,12 @@ namespace UnityEngine.InputSystem
     {
         private static readonly List<InputAction> Enabled = new();
 
+        /// <summary>Only the binding matters here: every action is performed by a press of its control.</summary>
         public InputAction(string name, InputActionType type, string binding)
         {
-            this.name = name;
-            this.type = type;
             this.binding = binding;
         }
 
-        public string name { get; }
-        public InputActionType type { get; }
         public string binding { get; }
 
         public event Action<CallbackContext>? performed;
@@ -40,14 +37,11 @@ namespace UnityEngine.InputSystem
         public static void Press(string controlPath)
         {
             foreach (var action in Enabled.Where(a => string.Equals(a.binding, controlPath, StringComparison.OrdinalIgnoreCase)).ToList())
-                action.performed?.Invoke(new CallbackContext(action));
+                action.performed?.Invoke(default);
         }
 
         public readonly struct CallbackContext
         {
-            public CallbackContext(InputAction action) { this.action = action; }
-
-            public InputAction action { get; }
         }
     }
 }

@@ -9,15 +9,19 @@ namespace Unity.Netcode
         public static NetworkManager? Singleton { get; private set; }
 
         public bool IsServer { get; private set; }
-        public bool IsClient { get; private set; }
 
         private void Awake() => Singleton = this;
 
-        public bool StartHost() => IsServer = IsClient = true;
+        public bool StartHost() => IsServer = true;
 
-        public bool StartClient() => IsClient = true;
+        /// <summary>A client is not the server.</summary>
+        public bool StartClient()
+        {
+            IsServer = false;
+            return true;
+        }
 
-        public void Shutdown() => IsServer = IsClient = false;
+        public void Shutdown() => IsServer = false;
     }
 
     public class NetworkObject : UnityEngine.MonoBehaviour
