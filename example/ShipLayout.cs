@@ -17,10 +17,10 @@ public static class ShipLayout
     /// <summary>Walls are on layer 8, in PosterSelector's raycast mask 2305; placeables on 26.</summary>
     public const int WallLayer = 8;
 
-    // Each poster: position and rotation on the back wall, and its size.
+    // Each poster: position and rotation on the back wall (poster 1 leans out by 2 degrees), and its size.
     private static readonly (Vector3 Position, Vector3 Rotation, Vector3 Scale)[] Posters =
     {
-        (new Vector3(-3f, 1.5f, 4.99f), new Vector3(0f, 180f, 0f), new Vector3(0.639f, 0.488f, 1f)),
+        (new Vector3(-3f, 1.5f, 4.99f), new Vector3(2f, 180f, 0f), new Vector3(0.639f, 0.488f, 1f)),
         (new Vector3(-1f, 1.5f, 4.99f), new Vector3(0f, 180f, 0f), new Vector3(0.73f, 0.49f, 1f)),
         (new Vector3(1f, 1.5f, 4.99f), new Vector3(0f, 180f, 0f), new Vector3(0.749f, 1.054f, 1f)),
         (new Vector3(3f, 1.5f, 4.99f), new Vector3(0f, 180f, 0f), new Vector3(0.729f, 0.999f, 1f)),

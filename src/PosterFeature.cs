@@ -32,6 +32,12 @@ namespace moveposters
             /// </summary>
             public int UnlockableId { get; set; } = -1;
 
+            /// <summary>
+            /// The poster's own Euler angles when its shell was configured. Tilt is added to their
+            /// X and Z, at setup and on every live change.
+            /// </summary>
+            public Vector3 PosterEuler { get; set; }
+
             public PosterEntry(GameObject poster, int index)
             {
                 Poster = poster;
@@ -406,7 +412,11 @@ namespace moveposters
                 );
 
                 // Both fields are reset because PosterVisual was set during configuration and is a
-                // child of the shell being destroyed.
+                // child of the shell being destroyed. Its flipped mesh copy is not destroyed with
+                // the GameObject, so it is destroyed first.
+                UnityEngine.Object.Destroy(
+                    entry.PosterVisual.GetComponent<MeshFilter>().sharedMesh
+                );
                 UnityEngine.Object.Destroy(shell);
 
                 entry.Shell = null;
@@ -655,6 +665,8 @@ namespace moveposters
             Vector3 posterEuler =
                 poster.transform.eulerAngles;
 
+            Entries[index].PosterEuler = posterEuler;
+
             // The tilt is added to the poster's Euler X and Z while Y is kept. For example, a
             // poster at (0, 90, 0) with tiltX 5 and tiltZ 0 gives (5, 90, 0). With both X and Z
             // nonzero, adding to Euler components is not the same as rotating about the shell's
@@ -888,7 +900,15 @@ namespace moveposters
                 {
                     // Shells are destroyed before the list is cleared so none are left orphaned.
                     // Their PosterVisual children go with them, and Destroy takes effect at the
-                    // end of the frame.
+                    // end of the frame. The visual's flipped mesh copy is not destroyed with the
+                    // GameObject, so it is destroyed first.
+                    if (entry.PosterVisual != null)
+                    {
+                        UnityEngine.Object.Destroy(
+                            entry.PosterVisual.GetComponent<MeshFilter>().sharedMesh
+                        );
+                    }
+
                     UnityEngine.Object.Destroy(entry.Shell);
                 }
             }
@@ -1254,6 +1274,13 @@ namespace moveposters
                             index,
                             visualBoundsSize
                         );
+
+                    // The collider center follows the new scale, as in ConfigureShell.
+                    boxCollider.center =
+                        Vector3.Scale(
+                            visualMeshFilter.sharedMesh.bounds.center,
+                            entry.PosterVisual.transform.localScale
+                        );
                 }
             }
 
@@ -1294,13 +1321,13 @@ namespace moveposters
             float tiltZ =
                 PosterConfig.GetTiltZ(index);
 
-            // X and Z are set to the configured tilt outright, not added to the current angles, so
+            // The tilt is added to the poster's X and Z from setup, not to the current angles, so
             // repeated calls do not accumulate tilt. Only the shell's current Y heading is kept.
             shell.transform.rotation =
                 Quaternion.Euler(
-                    tiltX,
+                    entry.PosterEuler.x + tiltX,
                     shellEuler.y,
-                    tiltZ
+                    entry.PosterEuler.z + tiltZ
                 );
 
             // The poster takes the new shell pose at once, so it does not wait for a later sync to

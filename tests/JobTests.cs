@@ -73,8 +73,9 @@ public sealed class JobTests
 
         AssertNear(new Vector3(0.8f, 0.488f, 0.01f), Collider(0).size);
         AssertNear(new Vector3(0.8f, 0.488f, 1f), visual.transform.localScale);
-        AssertNear(new Vector3(0f, 180f, 10f), Shell(0).transform.eulerAngles);
-        AssertNear(new Vector3(0f, 180f, 10f), Poster(0).transform.eulerAngles);
+        // Poster 1's own 2 degree lean stays under the new tilt, as at setup.
+        AssertNear(new Vector3(2f, 180f, 10f), Shell(0).transform.eulerAngles);
+        AssertNear(new Vector3(2f, 180f, 10f), Poster(0).transform.eulerAngles);
 
         ShipLayout.Set("Poster Shell Dimensions", "Poster1 Width", "639");
         ShipLayout.Set("Poster Original Tilt", "Poster1 Tilt Z", "0");
@@ -180,7 +181,7 @@ public sealed class JobTests
         Assert.Contains("BUILD RAY HIT: object=PlacementCollider, tag=PlaceableObject, layer=26", Log);
         Assert.Contains("BUILD RAY PlaceableShipObject=PlacementCollider", Log);
         Assert.Contains("InBuildMode changed to True", Log);
-        Assert.Contains("TEST SHELL MOVED: position=(-3.00, 1.50, 4.99), rotation=(7.00, 180.00, 0.00)", Log);
+        Assert.Contains("TEST SHELL MOVED: position=(-3.00, 1.50, 4.99), rotation=(9.00, 180.00, 0.00)", Log);
         Assert.Contains("BUILD RAY HIT NOTHING.", Log);
         Assert.Contains("DIRECT SHELL RAY HIT: object=PlacementCollider", Log);
         Assert.Contains("Nearby build collider: object=PlacementCollider", Log);
