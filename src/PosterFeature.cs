@@ -1332,7 +1332,7 @@ namespace moveposters
 
             // The poster takes the new shell pose at once, so it does not wait for a later sync to
             // show the tilt.
-            PosterFeature.SyncPosterToTransform(
+            SyncPosterToTransform(
                 index,
                 shell.transform.position,
                 shell.transform.rotation
